@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using Xunit;
 
-// Console, the Logger singleton and the event log folder are process-wide.
+// The programs and the Logger singleton all write into one local event log folder.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
