@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Specialized;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using DraveTec.Exceptions;
 using DraveTec.Logging;
 using DraveTec.Logging.LogSinks;
@@ -30,6 +32,13 @@ namespace Tests
 			Assert.Equal(EventLogEntryType.Information, oEntry.EntryType);
 			Assert.StartsWith("Message:\n  MD5 of the texts.\n\nParameters:\n" +
 				"  abc = 900150983cd24fb0d6963f7d28e17f72\n  marker = " + m_strMarker + "\n", oEntry.Message);
+		}
+
+		[Fact]
+		public void LogItemsFromSeveralThreadsAllBecomeEntries()
+		{
+			Parallel.For(0, 800, i => Logger.Log(new LogItem(MsgCode.Success, m_strMarker + " " + i)));
+			Assert.Equal(800, Run.Entries("Application", m_strMarker, 800).Select(e => e.Message).Distinct().Count());
 		}
 
 		[Fact]

@@ -51,14 +51,20 @@ namespace Tests
 		/// <summary>Waits for the one entry of the log whose text holds strMarker.</summary>
 		public static EventLogEntry Entry(string strLogName, string strMarker)
 		{
+			return Assert.Single(Entries(strLogName, strMarker, 1));
+		}
+
+		/// <summary>Waits for at least nCount entries of the log whose text holds strMarker.</summary>
+		public static EventLogEntry[] Entries(string strLogName, string strMarker, int nCount)
+		{
 			UseLocalEventLog();
 			for ( int i = 0; i < 100; i++ )
 			{
 				using ( EventLog oLog = new EventLog(strLogName) )
 				{
 					EventLogEntry[] aoFound = oLog.Entries.Cast<EventLogEntry>().Where(e => e.Message.Contains(strMarker)).ToArray();
-					if ( aoFound.Length > 0 )
-						return Assert.Single(aoFound);
+					if ( aoFound.Length >= nCount )
+						return aoFound;
 				}
 				Thread.Sleep(100);
 			}

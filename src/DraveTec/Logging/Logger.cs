@@ -64,7 +64,7 @@ namespace DraveTec.Logging
 				m_oLogSinks.Add(oLogSink);
 
 				// initially no log items, auto reset threading primitive
-				m_qLogItems = new Queue();
+				m_qLogItems = Queue.Synchronized(new Queue());
 				m_eventNewItem = new AutoResetEvent(false);
 
 				// start the background thread, with lowest CPU priority
@@ -82,7 +82,7 @@ namespace DraveTec.Logging
 			}
 
 			/// <summary>
-			/// Enqueue and Dequeue run on different threads over a plain Queue with no lock.
+			/// Enqueue and Dequeue run on different threads over a synchronized Queue, which locks each call.
 			/// </summary>
 			public void Log(DraveTecException ex)
 			{
