@@ -16,6 +16,7 @@ namespace RENNONO
             // Encoding.Default is the system code page, so the same text can hash differently on
             // machines with other locales.
             string cryString = BitConverter.ToString(((HashAlgorithm)m).ComputeHash(Encoding.Default.GetBytes(toCryString)));
+            m.Dispose();
             // BitConverter gives uppercase pairs joined by dashes, for example "9E-10"; dropping
             // dashes leaves 32 hex characters.
             string d = cryString.Replace("-", "");

@@ -211,11 +211,9 @@ namespace DraveTec.Exceptions
 		{
 			// as stack trace of an exception could be corrupted due to additional throwing (e.g. IExceptionHandler), there is a method
 			// for re-writing InnerException's stack trace or recording the current stack trace, whenever it is not accessible
-			if ( ( base.StackTrace == null ) && ( base.InnerException != null ) )
+			if ( base.StackTrace == null )
 			{
-				// This runs only when there is an inner exception; without one, a logged but never
-				// thrown exception keeps a null trace.
-				if ( base.InnerException.StackTrace == null )
+				if ( ( base.InnerException == null ) || ( base.InnerException.StackTrace == null ) )
 					m_strStackTrace = Environment.StackTrace;
 				else
 					m_strStackTrace = base.InnerException.StackTrace;
