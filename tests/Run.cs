@@ -68,7 +68,7 @@ namespace Tests
 				}
 				Thread.Sleep(100);
 			}
-			throw new Xunit.Sdk.XunitException("no entry in " + strLogName + " holds " + strMarker);
+			throw new Xunit.Sdk.XunitException("fewer than " + nCount + " entries in " + strLogName + " hold " + strMarker);
 		}
 	}
 }
