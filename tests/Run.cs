@@ -60,11 +60,18 @@ namespace Tests
 			UseLocalEventLog();
 			for ( int i = 0; i < 100; i++ )
 			{
-				using ( EventLog oLog = new EventLog(strLogName) )
+				try
 				{
-					EventLogEntry[] aoFound = oLog.Entries.Cast<EventLogEntry>().Where(e => e.Message.Contains(strMarker)).ToArray();
-					if ( aoFound.Length >= nCount )
-						return aoFound;
+					using ( EventLog oLog = new EventLog(strLogName) )
+					{
+						EventLogEntry[] aoFound = oLog.Entries.Cast<EventLogEntry>().Where(e => e.Message.Contains(strMarker)).ToArray();
+						if ( aoFound.Length >= nCount )
+							return aoFound;
+					}
+				}
+				catch ( NullReferenceException )
+				{
+					// Mono's local log fails on an entry file that the logger thread is still writing.
 				}
 				Thread.Sleep(100);
 			}
