@@ -15,12 +15,11 @@ namespace RENNONO
             MD5CryptoServiceProvider m = new MD5CryptoServiceProvider();
             // Encoding.Default is the system code page, so the same text can hash differently on
             // machines with other locales.
-            string cryString = BitConverter.ToString(((HashAlgorithm)m).ComputeHash(Encoding.Default.GetBytes(toCryString)));
+            string cryString = BitConverter.ToString(m.ComputeHash(Encoding.Default.GetBytes(toCryString)));
             m.Dispose();
             // BitConverter gives uppercase pairs joined by dashes, for example "9E-10"; dropping
             // dashes leaves 32 hex characters.
-            string d = cryString.Replace("-", "");
-            return d.ToLower();
+            return cryString.Replace("-", "").ToLower();
 
         }
 
